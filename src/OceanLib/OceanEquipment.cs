@@ -94,7 +94,7 @@ namespace OceanLib
             }
             catch (Exception ex)
             {
-                log.Error((object)ex);
+                log.Error(ex);
             }
         }
         /// <summary>
