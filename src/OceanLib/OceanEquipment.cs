@@ -36,8 +36,8 @@ namespace OceanLib
 
             try
             {
-                int ii = WrapperDevice.WrapperList.IndexOf(wrapperName);
-                if(ii < 0)
+                int deviceIdx = WrapperDevice.WrapperList.IndexOf(wrapperName);
+                if(deviceIdx < 0)
                 {
                     log.Error( $"Not Find Wrappper {wrapperName}, WrapperList is {string.Join(",", WrapperDevice.WrapperList)}");
                     return null;
@@ -45,11 +45,11 @@ namespace OceanLib
                 OceanDevice od = new OceanDevice(wrapperName, this, smoothing);
                 od.DriverInfo = new OceanDriverInfo()
                 {
-                    DeviceIdx = ii,
+                    DeviceIdx = deviceIdx,
                     InterMillSecond = 100,
                     DeviceName = wrapperName,
-                    ActPixels = WrapperDevice.Wrapper.getWavelengths(ii),
-                    ActNumberOfPixels= WrapperDevice.Wrapper.getNumberOfPixels(ii)
+                    ActPixels = WrapperDevice.Wrapper.getWavelengths(deviceIdx),
+                    ActNumberOfPixels= WrapperDevice.Wrapper.getNumberOfPixels(deviceIdx)
                 };
 
 
